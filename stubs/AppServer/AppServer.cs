@@ -86,14 +86,6 @@ namespace AppServer
             return p as object[] ?? new[] { p };
         }
 
-        static string Text(IEnumerable<object[]> rows, string separator)
-        {
-            var lines = new List<string>();
-            foreach (var row in rows)
-                lines.Add(string.Join(separator, row));
-            return string.Join("\n", lines);
-        }
-
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             var host = (AppServerHost)OperationContext.Current.Host;
@@ -155,7 +147,7 @@ namespace AppServer
             if (Count >= 0 && rows.Count > Count)
                 rows.RemoveRange(Count, rows.Count - Count);
             RecsOut = rows.Count;
-            return Text(rows, "\t");
+            return string.Join("\n", rows.ConvertAll(r => string.Join("\t", r)));
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
