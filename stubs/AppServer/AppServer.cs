@@ -63,10 +63,6 @@ namespace AppServer
                     {
                         if (r.FieldCount == 0)
                             return r.RecordsAffected;
-                        var names = new object[r.FieldCount];
-                        for (int i = 0; i < names.Length; i++)
-                            names[i] = r.GetName(i);
-                        rows.Add(names);
                         while (r.Read())
                         {
                             var row = new object[r.FieldCount];
@@ -74,7 +70,7 @@ namespace AppServer
                                 row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
                             rows.Add(row);
                         }
-                        return rows.Count - 1;
+                        return rows.Count;
                     }
                 }
             }
@@ -113,8 +109,8 @@ namespace AppServer
             {
                 int n = Run((string)pDataIN[0], values, rows);
                 var flat = new List<object>();
-                for (int i = 1; i < rows.Count; i++)
-                    flat.AddRange(rows[i]);
+                foreach (var row in rows)
+                    flat.AddRange(row);
                 pDataOUT = flat.ToArray();
                 return n;
             }
@@ -143,7 +139,6 @@ namespace AppServer
             CheckLogin();
             var rows = new List<object[]>();
             Run(CommandText == "" ? "select * from " + ProviderName : CommandText, Values(Params), rows);
-            rows.RemoveAt(0);
             if (Count >= 0 && rows.Count > Count)
                 rows.RemoveRange(Count, rows.Count - Count);
             RecsOut = rows.Count;
@@ -171,7 +166,6 @@ namespace AppServer
             CheckLogin();
             var rows = new List<object[]>();
             Run("select name from sqlite_master where type = 'table' order by name", new object[0], rows);
-            rows.RemoveAt(0);
             return string.Join(",", rows.ConvertAll(r => r[0]));
         }
 
@@ -179,8 +173,8 @@ namespace AppServer
         {
             CheckLogin();
             var rows = new List<object[]>();
-            Run("select * from " + ProviderName + " limit 0", new object[0], rows);
-            return string.Join(",", rows[0]);
+            Run("select name from pragma_table_info(?)", new object[] { ProviderName }, rows);
+            return string.Join(",", rows.ConvertAll(r => r[0]));
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
