@@ -52,9 +52,9 @@ namespace KAcTipcaBD
             }
             catch (TimeoutException x)
             {
+                // The server may have applied the delta before the timeout, so it is not sent again.
                 InicializaServer();
-                object y = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (y == null) ? DBNull.Value : y;
+                throw new COMException(x.GetType().FullName + x.Message);
             }
             catch (Exception x)
             {
@@ -305,10 +305,10 @@ namespace KAcTipcaBD
             catch (TimeoutException x)
             {
                 // A timeout during login is reported through the return value and error text
-                // rather than as an exception, returning 0 with p_data_out set to 0.
+                // rather than as an exception, returning -1 with p_data_out set to 0.
                 p_data_out = 0;
                 p_txtError = (string)x.Message;
-                return 0;
+                return -1;
             } 
             catch(Exception x)
             {
@@ -489,8 +489,8 @@ namespace KAcTipcaBD
         }
 
         /// <summary>
-        /// This is the only method behind IKAcTipca that reconnects and retries once on a lost
-        /// connection or timeout.
+        /// This is the only method behind IKAcTipca that reconnects on a lost connection or timeout;
+        /// it retries once only after a lost connection.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -517,12 +517,9 @@ namespace KAcTipcaBD
             }
             catch (TimeoutException x)
             {
+                // The server may have run the statement before the timeout, so it is not run again.
                 InicializaServer();
-                object[] pp_parametros2 = (object[])pDataIN;
-                object[] op_out2;
-                int x2 = com.EjecutarSQL(pp_parametros2, out op_out2, out pStError);
-                pDataOUT = op_out2;
-                return x2;
+                throw new COMException(x.GetType().FullName + "  " + x.Message);
             }
             catch (Exception x)
             {
@@ -559,7 +556,9 @@ namespace KAcTipcaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The earlier channel is replaced without being closed.
+            // The earlier channel, often faulted, is aborted before it is replaced.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKAcTipcaWCF>(valueA, valueB).Channel;
         }
 

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using KAcTipcaBD;
 using Midas;
@@ -17,6 +19,8 @@ namespace KAcTipcaBD.Tests
     public class KAcTipcaTests : IDisposable
     {
         const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        // Takes the server over a second, so the call times out after the server has run it.
+        const string SlowInsert = "insert into {0} (a) select count(*) from (with recursive c(x) as (select 1 union all select x + 1 from c where x < 3000000) select x from c)";
         readonly int port;
         AppServerHost host;
         readonly KAcTipca kactipca = new KAcTipca();
@@ -56,6 +60,13 @@ namespace KAcTipcaBD.Tests
             return (object[])dataOut;
         }
 
+        /// <summary>Makes calls on KAcTipca's current channel time out after 200 ms.</summary>
+        void TimeOutSoon()
+        {
+            var channel = (IContextChannel)typeof(KAcTipca).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactipca);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(200);
+        }
+
         void RestartServer()
         {
             host.Abort();
@@ -72,6 +83,10 @@ namespace KAcTipcaBD.Tests
 
             Assert.Equal(0, Server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
+
+            // Under Mono, a call on a channel whose server has gone times out.
+            host.Abort();
+            Assert.NotEqual(0, Server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
         }
 
         [Fact]
@@ -94,6 +109,10 @@ namespace KAcTipcaBD.Tests
 
             Assert.Equal(-1, Server.EjecutarSQL(new object[] { "select * from no_such_table" }, out dataOut, out error));
             Assert.Contains("no_such_table", error);
+
+            TimeOutSoon();
+            Assert.Throws<COMException>(() => Server.EjecutarSQL(new object[] { string.Format(SlowInsert, "sql_job") }, out dataOut, out error));
+            Assert.Equal(new object[] { 2L }, Sql("select count(*) from sql_job"));
         }
 
         [Fact]
@@ -158,6 +177,10 @@ namespace KAcTipcaBD.Tests
 
             Assert.NotEqual(DBNull.Value, App.AS_ApplyUpdates("updates_job", "insert into nowhere values (5)", 0, out errors, ref owner));
             Assert.Equal(1, errors);
+
+            TimeOutSoon();
+            Assert.Throws<COMException>(() => App.AS_ApplyUpdates("updates_job", string.Format(SlowInsert, "updates_job"), 0, out errors, ref owner));
+            Assert.Equal(new object[] { 2L }, Sql("select count(*) from updates_job"));
         }
 
         [Fact]
@@ -195,9 +218,7 @@ namespace KAcTipcaBD.Tests
         {
             Login();
             Sql("create table reconnect_job (a integer)");
-            RestartServer();
             Sql("insert into reconnect_job values (1)");
-
             RestartServer();
             int recs;
             object parameters = DBNull.Value;

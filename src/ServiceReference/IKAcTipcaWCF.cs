@@ -30,6 +30,7 @@ namespace KAcTipcaBD.ServiceReference {
         /// Without a known-type entry, a reply holding an object array may fail to deserialize.
         /// </summary>
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKAcTipcaWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKAcTipcaWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKAcTipcaWCF/AS_GetParams", ReplyAction="http://kactus/IKAcTipcaWCF/AS_GetParamsResponse")]
