@@ -291,16 +291,7 @@ namespace KAcTipcaBD
             }
             catch (System.ServiceModel.CommunicationException x)
             {
-                // Both branches throw the same error, so the channel state does not change the
-                // outcome.
-                if (((IClientChannel)com).State != System.ServiceModel.CommunicationState.Opened)
-                {
-                    throw new COMException(x.Message);
-                }
-                else
-                {
-                    throw new COMException(x.Message);
-                }
+                throw new COMException(x.Message);
             }
             catch (TimeoutException x)
             {
