@@ -76,18 +76,18 @@ namespace KAcTipcaBD
 
             // The service contract takes object[] for Params, so a single value is wrapped, e.g. a
             // lone 5 becomes { 5 }.
-            object[] z;
+            object[] parameters;
             if (Params is object[] && !(Params is System.DBNull))
-                z = (object[])Params;
+                parameters = (object[])Params;
             else
             {
-                z = new object[1];
-                z[0] = Params;
+                parameters = new object[1];
+                parameters[0] = Params;
             }
 
             try
             {
-                object x = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref z, ref OwnerData);
+                object x = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 // Params is reset to an empty string after the call, so the caller never sees
                 // values the service wrote back into the array.
                 Params = "";
@@ -100,14 +100,14 @@ namespace KAcTipcaBD
             catch (System.ServiceModel.CommunicationException x)
             {
                 InicializaServer();
-                object y = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref z, ref OwnerData);
+                object y = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 Params = "";
                 return y;
             }
             catch (TimeoutException x)
             {
                 InicializaServer();
-                object y = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref z, ref OwnerData);
+                object y = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 Params = "";
                 return y;
             }
@@ -123,18 +123,18 @@ namespace KAcTipcaBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] xxx;
+            object[] data;
             if (!(Data is System.DBNull))
-                xxx = (object[])Data;
+                data = (object[])Data;
             else
             {
-                xxx = new object[1];
-                xxx[0] = "";
+                data = new object[1];
+                data[0] = "";
             }
 
             try
             {
-                object x = com.AS_DataRequest(ProviderName, xxx);
+                object x = com.AS_DataRequest(ProviderName, data);
                 return x;
             }
             catch (FaultException x)
@@ -144,7 +144,7 @@ namespace KAcTipcaBD
             catch (System.ServiceModel.CommunicationException x)
             {
                 InicializaServer();
-                object y = com.AS_DataRequest(ProviderName, xxx);
+                object y = com.AS_DataRequest(ProviderName, data);
                 return y;
             }
             catch (TimeoutException x)
@@ -313,20 +313,20 @@ namespace KAcTipcaBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] p_pDataIN;
+            object[] dataIn;
             if (pDataIN is DBNull)
             {
-                p_pDataIN = new object[1];
-                p_pDataIN[0] = "";
+                dataIn = new object[1];
+                dataIn[0] = "";
             }
             else
-                p_pDataIN = (object[])pDataIN;
+                dataIn = (object[])pDataIN;
 
             try
             {
-                object[] p_pDataOUT;
-                int x = com.Generic(p_pDataIN, out p_pDataOUT);
-                pDataOUT = p_pDataOUT;
+                object[] dataOut;
+                int x = com.Generic(dataIn, out dataOut);
+                pDataOUT = dataOut;
                 return x;
             }
             catch (FaultException x)
@@ -406,9 +406,9 @@ namespace KAcTipcaBD
             try
             {
                 object[] p_FArrPrograma = (object[])pArrPrograma;
-                object[] p_pDataOUT1;
-                com.BuscarPathProgramaArreglo(p_FArrPrograma, pStParams, pStTipUsua, pStCodUsua, out p_pDataOUT1);
-                pDataOUT = p_pDataOUT1;
+                object[] paths;
+                com.BuscarPathProgramaArreglo(p_FArrPrograma, pStParams, pStTipUsua, pStCodUsua, out paths);
+                pDataOUT = paths;
             }
             catch (FaultException x)
             {
