@@ -77,7 +77,7 @@ namespace KAcTipcaBD
             // The service contract takes object[] for Params, so a single value is wrapped, e.g. a
             // lone 5 becomes { 5 }.
             object[] parameters;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 parameters = (object[])Params;
             else
             {
@@ -282,7 +282,7 @@ namespace KAcTipcaBD
                 object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
                 int x = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
-                p_data_out = (object)pDataOUT;
+                p_data_out = pDataOUT;
                 return x;
             }
             catch (FaultException x)
@@ -298,7 +298,7 @@ namespace KAcTipcaBD
                 // A timeout during login is reported through the return value and error text
                 // rather than as an exception, returning -1 with p_data_out set to 0.
                 p_data_out = 0;
-                p_txtError = (string)x.Message;
+                p_txtError = x.Message;
                 return -1;
             } 
             catch(Exception x)
@@ -405,9 +405,8 @@ namespace KAcTipcaBD
         {
             try
             {
-                object[] p_FArrPrograma = (object[])pArrPrograma;
                 object[] paths;
-                com.BuscarPathProgramaArreglo(p_FArrPrograma, pStParams, pStTipUsua, pStCodUsua, out paths);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out paths);
                 pDataOUT = paths;
             }
             catch (FaultException x)
@@ -432,8 +431,7 @@ namespace KAcTipcaBD
         {
             try
             {
-                object[] pp_parametros = (object[])pDataIN;
-                int x = com.GenerarRMT(pp_parametros);
+                int x = com.GenerarRMT((object[])pDataIN);
                 return x;
             }
             catch (FaultException x)
@@ -458,8 +456,7 @@ namespace KAcTipcaBD
         {
             try
             {
-                object[] pp_parametros = (object[])pDataIN;
-                com.AsignaEmpresa(pp_parametros);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException x)
             {
@@ -487,9 +484,8 @@ namespace KAcTipcaBD
         {
             try
             {
-                object[] pp_parametros = (object[])pDataIN;
                 object[] op_out;
-                int x = com.EjecutarSQL(pp_parametros, out op_out, out pStError);
+                int x = com.EjecutarSQL((object[])pDataIN, out op_out, out pStError);
                 pDataOUT = op_out;
                 return x;
             }
@@ -500,9 +496,8 @@ namespace KAcTipcaBD
             catch (System.ServiceModel.CommunicationException x)
             {
                 InicializaServer();
-                object[] pp_parametros2 = (object[])pDataIN;
                 object[] op_out2;
-                int x2 = com.EjecutarSQL(pp_parametros2, out op_out2, out pStError);
+                int x2 = com.EjecutarSQL((object[])pDataIN, out op_out2, out pStError);
                 pDataOUT = op_out2;
                 return x2;
             }
