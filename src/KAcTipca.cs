@@ -521,13 +521,13 @@ namespace KAcTipcaBD
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         // Método para declarar el nuevo server
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // If ProgramLogin itself hits a communication error here, it throws instead of
             // returning, so the surrounding retry is skipped.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
@@ -540,8 +540,8 @@ namespace KAcTipcaBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // The earlier channel, often faulted, is aborted before it is replaced.
             if (com != null)
                 ((IClientChannel)com).Abort();
